@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace MineRia.Php
+{
+    public static partial class Strings
+    {
+        public static string sha1(string str, bool raw_output)
+        {
+            SHA1 cr = new SHA1Managed();
+            cr.Initialize();
+            byte[] bytes = Encoding.GetEncoding(PhpIni.default_charset).GetBytes(str);
+            byte[] hash = cr.ComputeHash(bytes);
+            string result;
+            if (raw_output)
+                result = Encoding.GetEncoding(PhpIni.default_charset).GetString(hash);
+            else
+                result = BitConverter.ToString(hash).Replace("-", "").ToLower();
+
+            return result;
+        }
+
+        public static string sha1(string str)
+        {
+            return sha1(str, false);
+        }
+
+        public static string sha1(byte[] str, bool raw_output)
+        {
+            SHA1 cr = new SHA1Managed();
+            cr.Initialize();
+            byte[] hash = cr.ComputeHash(str);
+            string result;
+            if (raw_output)
+                result = Encoding.GetEncoding(PhpIni.default_charset).GetString(hash);
+            else
+                result = BitConverter.ToString(hash).Replace("-", "").ToLower();
+
+            return result;
+        }
+
+        public static string sha1(byte[] str)
+        {
+            return sha1(str, false);
+        }
+
+        public static string sha1_file(string filename, bool raw_output)
+        {
+            SHA1 cr = new SHA1Managed();
+            cr.Initialize();
+            FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
+            byte[] hash = cr.ComputeHash(fs);
+            fs.Close();
+            string result;
+            if (raw_output)
+                result = Encoding.GetEncoding(PhpIni.default_charset).GetString(hash);
+            else
+                result = BitConverter.ToString(hash).Replace("-", "").ToLower();
+
+            return result;
+        }
+
+        public static string sha1_file(string filename)
+        {
+            return sha1_file(filename, false);
+        }
+
+        public static string sha1_file(Stream fileStream, bool raw_output)
+        {
+            SHA1 cr = new SHA1Managed();
+            cr.Initialize();
+            byte[] hash = cr.ComputeHash(fileStream);
+            string result;
+            if (raw_output)
+                result = Encoding.GetEncoding(PhpIni.default_charset).GetString(hash);
+            else
+                result = BitConverter.ToString(hash).Replace("-", "").ToLower();
+
+            return result;
+        }
+
+        public static string sha1_file(Stream fileStream)
+        {
+            return sha1_file(fileStream, false);
+        }
+
+        public static string bin2hex(string str)
+        {
+            return BitConverter.ToString(Encoding.GetEncoding(PhpIni.default_charset).GetBytes(str)).Replace("-", "");
+        }
+
+        public static string implode(string glue, object[] pieces)
+        {
+            string cadena = "";
+            bool PrimeraPasada = true;
+            foreach (object o in pieces)
+            {
+                if (PrimeraPasada)
+                    PrimeraPasada = false;
+                else
+                    cadena += glue;
+                cadena += o.ToString();
+            }
+            return cadena;
+        }
+
+        public static string implode(object[] pieces)
+        {
+            return Strings.implode("", pieces);
+        }
+
+        public static string[] explode(string delimeter, string str)
+        {
+            return Strings.explode(delimeter, str, 0);
+        }
+
+        public static string base64_encode(string data)
+        {
+            MemoryStream ms = new MemoryStream(Encoding.GetEncoding(PhpIni.default_charset).GetBytes(data));
+            MemoryStream outStream = new MemoryStream();
+            CryptoStream csr = new CryptoStream(ms, new ToBase64Transform(), CryptoStreamMode.Read);
+            byte[] outdata = new byte[4096];
+            int numBytes;
+            while ((numBytes = csr.Read(outdata, 0, 4096)) == 4096)
+            {
+                outStream.Write(outdata, 0, 4096);
+            }
+            outStream.Write(outdata, 0, numBytes);
+            byte[] lastData = outStream.ToArray();
+            string OLRAZOR_ENABLE_INLINE_TAGSStr = Encoding.GetEncoding(PhpIni.default_charset).GetString(lastData);
+            return OLRAZOR_ENABLE_INLINE_TAGSStr;
+        }
+
+        public static string base64_decode(string data)
+        {
+            MemoryStream ms = new MemoryStream(Encoding.GetEncoding(PhpIni.default_charset).GetBytes(data));
+            MemoryStream outStream = new MemoryStream();
+            CryptoStream csr = new CryptoStream(ms, new FromBase64Transform(), CryptoStreamMode.Read);
+            byte[] outdata = new byte[4096];
+            int numBytes;
+            while ((numBytes = csr.Read(outdata, 0, 4096)) == 4096)
+            {
+                outStream.Write(outdata, 0, 4096);
+            }
+            outStream.Write(outdata, 0, numBytes);
+            byte[] lastData = outStream.ToArray();
+            string OLRAZOR_ENABLE_INLINE_TAGSStr = Encoding.GetEncoding(PhpIni.default_charset).GetString(lastData); ;
+            return OLRAZOR_ENABLE_INLINE_TAGSStr;
+        }
+    }
+}   
