@@ -116,6 +116,25 @@ namespace MineRia.Php
             return Strings.explode(delimeter, str, 0);
         }
 
+        /// <summary>
+        /// Splits str at every delimeter as PHP's explode does: a positive limit gives at most limit
+        /// pieces, the last holding the rest; a negative limit drops that many pieces from the end;
+        /// 0 means no limit.
+        /// </summary>
+        public static string[] explode(string delimeter, string str, int limit)
+        {
+            if (String.IsNullOrEmpty(delimeter))
+                throw new ArgumentException("Empty delimiter", "delimeter");
+            string[] pieces;
+            if (limit > 0)
+                pieces = str.Split(new string[] { delimeter }, limit, StringSplitOptions.None);
+            else
+                pieces = str.Split(new string[] { delimeter }, StringSplitOptions.None);
+            if (limit < 0)
+                Array.Resize(ref pieces, Math.Max(pieces.Length + limit, 0));
+            return pieces;
+        }
+
         public static string base64_encode(string data)
         {
             MemoryStream ms = new MemoryStream(Encoding.GetEncoding(PhpIni.default_charset).GetBytes(data));
