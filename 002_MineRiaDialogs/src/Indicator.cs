@@ -172,12 +172,13 @@ namespace MineRia.Dialogs
                 return;
             }
 
-            this.DialogResult = Result;
-            // closeOnCancel is raised only for this Close so FormClosing lets it through, then
-            // restored. FormClosing sets the cancelled flag, so it is rewritten afterwards: false
-            // for OK, true for any other result.
+            // closeOnCancel is raised before DialogResult is set, since setting it on a modal form
+            // can already start the close (Mono does so, and clears the result if FormClosing
+            // vetoes it), and restored after Close. FormClosing sets the cancelled flag, so it is
+            // rewritten afterwards: false for OK, true for any other result.
             bool old = closeOnCancel;
             closeOnCancel = true;
+            this.DialogResult = Result;
             Close ( );
             closeOnCancel = old;
             this.vCancelled = ( Result == DialogResult.OK ) ? false : true;
