@@ -30,8 +30,9 @@ namespace MineRia.FileHandlers
                 whiteSpaces = value;
                 var escaped = new string(whiteSpaces);
                 // The pattern is rebuilt on every assignment, so it always matches runs of one or
-                // more characters from the current set, with regex metacharacters escaped.
-                whiteSpaceMather = new Regex(string.Format("[{0}]+", Regex.Escape(escaped)));
+                // more characters from the current set, with regex metacharacters escaped, and with
+                // them ']' and '-', which Regex.Escape leaves as they are but a character class does not.
+                whiteSpaceMather = new Regex(string.Format("[{0}]+", Regex.Escape(escaped).Replace("]", @"\]").Replace("-", @"\-")));
             }
         }
 
