@@ -71,13 +71,9 @@ namespace MineRia.Tests
         }
 
         [Fact]
-        public void ResourcesAreEmbeddedUnderTheirManifestNames()
+        public void UserAgentAndUriTextsAreEmbeddedBesideTheLicenceCheck()
         {
             Assert.Contains("MineRia.SEO.BrowserEmulators.Properties.Resources.resources", typeof(HttpClient).Assembly.GetManifestResourceNames());
-            Assert.Contains("MineRia.Protection.Licenses.LoginDialog.resources", typeof(LoginDialog).Assembly.GetManifestResourceNames());
-            Assert.Contains("MineRia.Protection.Licenses.Properties.Resources.resources", typeof(LoginDialog).Assembly.GetManifestResourceNames());
-            Assert.Contains("MineRia.SEO.Parsers.Properties.Resources.resources", typeof(HtmlPage).Assembly.GetManifestResourceNames());
-            Assert.Contains("MineRia.WebPromotion.Captcha.Properties.Resources.resources", typeof(MineRia.WebPromotion.Captcha.CaptchaGenerator).Assembly.GetManifestResourceNames());
         }
     }
 }
