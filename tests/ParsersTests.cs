@@ -42,6 +42,9 @@ namespace MineRia.Tests
                 Assert.Equal("HTML", page.All[0].TagName);
                 Assert.DoesNotContain(page.All.Cast<HtmlElement>(), e => e["href"] == "/hidden" || e["href"] == "/script");
             }
+            string letters = new string('\u044f', 3000);
+            HtmlPage split = new HtmlPage(new MemoryStream(Encoding.UTF8.GetBytes("<html><body><p  id=x>" + letters + "</p></body></html>")), Encoding.UTF8);
+            Assert.Equal(letters, split.GetElementById("x").InnerHtml);
         }
 
         [Fact]
@@ -60,6 +63,15 @@ namespace MineRia.Tests
             Assert.Null(page.GetFormByAttributeValue("action", "/SEARCH"));
             Assert.Equal("http://example.com/two", page.GetElementByInnerText("a", new Regex("^Tw"))["href"]);
             Assert.Equal("Some bold text", page.GetElementByInnerText("p", new Regex("bold")).InnerText);
+
+            Assert.Equal("<div id=i>b</div>c", new HtmlPage("<div id=o><div id=i>b</div>c</div>").GetElementById("o").InnerHtml);
+            HtmlPage levels = new HtmlPage("<div id=a><div id=b><div id=c>x</div>y</div>z</div>");
+            Assert.Equal("<div id=b><div id=c>x</div>y</div>z", levels.GetElementById("a").InnerHtml);
+            Assert.Equal("<div id=c>x</div>y", levels.GetElementById("b").InnerHtml);
+            HtmlPage siblings = new HtmlPage("<div id=a><div id=b>x</div><div id=c>y</div>z</div>");
+            Assert.Equal("<div id=b>x</div><div id=c>y</div>z", siblings.GetElementById("a").InnerHtml);
+            Assert.Equal("x", siblings.GetElementById("b").InnerHtml);
+            Assert.Equal("y", siblings.GetElementById("c").InnerHtml);
         }
 
         [Fact]

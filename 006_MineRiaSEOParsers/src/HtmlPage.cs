@@ -211,18 +211,21 @@ namespace MineRia.SEO.Parsers
         /// <param name="TextEncoding">Encoding to use.</param>
         public HtmlPage(Stream InputStream, System.Text.Encoding TextEncoding)
         {
-            // Each chunk is appended as it is decoded, and the loop ends after Read returns 0 at
-            // end of stream; the stream is neither rewound nor disposed here, so the caller keeps
-            // ownership of it.
+            // Each chunk is appended as it is decoded through one decoder, which carries a
+            // character split between two chunks over to the next, and the loop ends after Read
+            // returns 0 at end of stream; the stream is neither rewound nor disposed here, so the
+            // caller keeps ownership of it.
             string Code = "";
             byte[] Buffer = new byte[0x1000];
+            System.Text.Decoder TextDecoder = TextEncoding.GetDecoder();
+            char[] Chars = new char[TextEncoding.GetMaxCharCount(0x1000)];
             int Readed;
             do
             {
                 // Read may fill less than the buffer, so only the first Readed bytes are decoded;
-                // the final zero-length read appends an empty string.
+                // the final zero-length read flushes what the decoder still holds.
                 Readed = InputStream.Read(Buffer, 0, 0x1000);
-                Code = Code + TextEncoding.GetString(Buffer, 0, Readed);
+                Code = Code + new string(Chars, 0, TextDecoder.GetChars(Buffer, 0, Readed, Chars, 0, Readed == 0));
             } while (Readed > 0);
 
             Init(Code);
@@ -367,6 +370,7 @@ namespace MineRia.SEO.Parsers
                     TagEndPos = TagStart.Index + TagStart.Length;
 
                     int Offset = TagEndPos;
+                    int OpeningOffset = TagEndPos;
                     string UpTagName = TagName.ToUpper();
 
                     // A trailing slash, as in `<br/>` or `<div />`, makes the element empty
@@ -400,8 +404,9 @@ namespace MineRia.SEO.Parsers
                         Match TagOpen;
 
                         // Looks for the next closing tag of this name from Offset. If an opening
-                        // tag of the same name comes before it, Offset moves to that closing tag
-                        // and the search repeats from there; otherwise that closing tag ends the
+                        // tag of the same name, searched from OpeningOffset, comes before it, the
+                        // two pair up: OpeningOffset moves past that opening tag, Offset past that
+                        // closing tag, and the search repeats; otherwise that closing tag ends the
                         // element. If no closing tag follows, MaxPos is used. MaxPos therefore
                         // matters only when no closing tag of this name appears anywhere later.
                         do
@@ -425,14 +430,15 @@ namespace MineRia.SEO.Parsers
 
                                 TagOpen = OpeningTagFinder.Match(
                                     PageCode,
-                                    Offset);
+                                    OpeningOffset);
 
                                 // With no later opening tag, the page length makes the closing tag
                                 // win the comparison.
                                 int OpeningTagPos = TagOpen.Success ? TagOpen.Index : PageCode.Length;
                                 if (OpeningTagPos < CandidatePos)
                                 {
-                                    Offset = CandidatePos;
+                                    OpeningOffset = TagOpen.Index + TagOpen.Length;
+                                    Offset = CandidatePos + TagClose.Length;
                                 }
                                 else
                                 {
