@@ -54,7 +54,7 @@ namespace MineRia.Tests
             try
             {
                 Assert.Equal(abc, Strings.sha1_file(path));
-                Assert.Equal(abc, Strings.bin2hex(Strings.sha1_file(path, true)).ToLower());
+                Assert.Equal(abc, Strings.bin2hex(Strings.sha1_file(path, true)));
             }
             finally
             {
@@ -70,7 +70,7 @@ namespace MineRia.Tests
         [Fact]
         public void StringFunctionsUseTheDefaultCharset()
         {
-            Assert.Equal("616263E9", Strings.bin2hex("abc\u00e9"));
+            Assert.Equal("616263e9", Strings.bin2hex("abc\u00e9"));
             Assert.Equal("1, x, 2.5", Strings.implode(", ", new object[] { 1, "x", 2.5 }));
             Assert.Equal("ab", Strings.implode(new object[] { "a", "b" }));
             Assert.Equal("6Q==", Strings.base64_encode("\u00e9"));

@@ -88,7 +88,7 @@ namespace MineRia.Php
 
         public static string bin2hex(string str)
         {
-            return BitConverter.ToString(Encoding.GetEncoding(PhpIni.default_charset).GetBytes(str)).Replace("-", "");
+            return BitConverter.ToString(Encoding.GetEncoding(PhpIni.default_charset).GetBytes(str)).Replace("-", "").ToLower();
         }
 
         public static string implode(string glue, object[] pieces)
