@@ -37,6 +37,8 @@ namespace MineRia.Tests
             CSVRecordsEqualityComparer custom = new CSVRecordsEqualityComparer { WhiteSpaces = new[] { '_', ']', '-' } };
             Assert.True(custom.Equals(new[] { "New York" }, new[] { "_New-_]York]" }));
             Assert.Equal(custom.GetHashCode(new[] { "New York" }), custom.GetHashCode(new[] { "_New-_]York]" }));
+            CSVRecordsEqualityComparer none = new CSVRecordsEqualityComparer { WhiteSpaces = new char[0] };
+            Assert.False(none.Equals(Rows[0], new[] { "New  York", "NY" }));
         }
     }
 }

@@ -29,10 +29,12 @@ namespace MineRia.FileHandlers
                     throw new ArgumentNullException("value");
                 whiteSpaces = value;
                 var escaped = new string(whiteSpaces);
-                // The pattern is rebuilt on every assignment, so it always matches runs of one or
+                // The pattern is rebuilt on every assignment of a set that is not empty (PrepareField
+                // leaves fields as they are with an empty one), so it always matches runs of one or
                 // more characters from the current set, with regex metacharacters escaped, and with
                 // them ']' and '-', which Regex.Escape leaves as they are but a character class does not.
-                whiteSpaceMather = new Regex(string.Format("[{0}]+", Regex.Escape(escaped).Replace("]", @"\]").Replace("-", @"\-")));
+                if (whiteSpaces.Length != 0)
+                    whiteSpaceMather = new Regex(string.Format("[{0}]+", Regex.Escape(escaped).Replace("]", @"\]").Replace("-", @"\-")));
             }
         }
 
