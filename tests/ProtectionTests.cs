@@ -79,6 +79,12 @@ namespace MineRia.Tests
             alice.Owner = "Mallory";
             loaded["Lib.A"] = null;
             Assert.Equal("Alice", loaded["Lib.A"].Owner);
+
+            const string closed = "<License Name=\"X\" Manufacturer=\"M\" Owner=\"O\" CID=\"Any\" LID=\"1\" Grant=\"01/01/2020 00:00:00\" Expiration=\"None\">" +
+                "<Limitation Name=\"a\" Value=\"1\"></Limitation><Limitation Name=\"b\" Value=\"2\"/></License>";
+            License written = new License(XmlReader.Create(new StringReader(closed)), true);
+            Assert.Equal("1", written["a"]);
+            Assert.Equal("2", written["b"]);
         }
 
         [Fact]

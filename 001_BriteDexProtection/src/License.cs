@@ -139,7 +139,7 @@ namespace BriteDex.Protection {
 				// узлы внутри --Licence-- могут быть, только если тэг не самозакрывающийся
 				if (!Reader.IsEmptyElement) 
 					// сохранять в коллекции до тех пор, пока не встретится закрывающий тег
-					while (Reader.Read() && (Reader.NodeType != XmlNodeType.EndElement && Reader.Name != "License")) {
+					while (Reader.Read() && (Reader.NodeType != XmlNodeType.EndElement || Reader.Name != "License")) {
 						// если встретились лимиты
 						if (Reader.NodeType == XmlNodeType.Element) {
 							if (Reader.Name != "Limitation") throw new Exception();
