@@ -1000,7 +1000,8 @@ namespace MineRia.SEO.BrowserEmulators {
 		/// </summary>
 		/// <param name="url"></param>
 		public void ChangeLocation(string url) {
-			vHistory[0] = url;
+			int index = Array.IndexOf(vHistory, null);
+			vHistory[index == -1 ? vMaxHistorySize - 1 : Math.Max(index - 1, 0)] = url;
 		}
 
 		/// <summary>
