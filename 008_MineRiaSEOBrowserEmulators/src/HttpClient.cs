@@ -930,18 +930,34 @@ namespace MineRia.SEO.BrowserEmulators {
 		#region Auxiliar methods
 
 		/// <summary>
+		/// Number of redirects being followed in the current chain.
+		/// </summary>
+		private int vRedirectDepth;
+
+		/// <summary>
 		/// Follows a 3xx answer only when AllowAutoRedirect is set. The Location header is resolved
 		/// against the current Location and fetched with JumpToUrl, which calls back here, so whole
-		/// chains are followed. webPage is replaced by the final page, or by null if that fetch
-		/// fails.
+		/// chains are followed up to 50 redirects, the default of
+		/// HttpWebRequest.MaximumAutomaticRedirections. webPage is replaced by the final page, or
+		/// by null if that fetch fails or the chain is longer.
 		/// </summary>
 		private void ProcessAutoRedirect(HttpWebResponse response, ref string webPage) {
 			int response_status_code = (int)response.StatusCode;
 
 			// Every status from 300 to 399 counts, for example 301, 302 or 303. Other codes leave
 			// webPage as it was read.
-			if (response_status_code >= 300 && response_status_code < 400 && vAllowAutoRedirect)
-				webPage = JumpToUrl(ResolveUri(response.Headers["Location"]));
+			if (response_status_code >= 300 && response_status_code < 400 && vAllowAutoRedirect) {
+				if (vRedirectDepth == 50) {
+					webPage = null;
+					return;
+				}
+				vRedirectDepth++;
+				try {
+					webPage = JumpToUrl(ResolveUri(response.Headers["Location"]));
+				} finally {
+					vRedirectDepth--;
+				}
+			}
 		}
 
 		/// <summary>
