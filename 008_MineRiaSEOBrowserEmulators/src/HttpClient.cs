@@ -412,8 +412,7 @@ namespace MineRia.SEO.BrowserEmulators {
 				} while (read > 0);
 				stream.Close();
 
-				// Recording the page before redirect handling makes it the Location that a
-				// relative Location header is resolved against. It also becomes the Referer of the
+				// Recording the page before redirect handling makes it the Referer of the
 				// follow-up request.
 				AddToHistory(response.ResponseUri.AbsoluteUri);
 
@@ -448,8 +447,8 @@ namespace MineRia.SEO.BrowserEmulators {
 				byte[] sendBuffer = new byte[saveBufferSize];
 
 				// Unlike JumpToUrl, this path never calls AddToHistory. Location and the Referer
-				// of later requests stay unchanged, and a redirect target is resolved against that
-				// earlier Location.
+				// of later requests stay unchanged, while a redirect target is resolved against
+				// this location and recorded by JumpToUrl.
 				HttpWebRequest request = (HttpWebRequest)CreateRequest(location);
 				HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 				MemoryStream memoryStream = new MemoryStream();
@@ -543,8 +542,8 @@ namespace MineRia.SEO.BrowserEmulators {
 			contentLength += savedBufferSize;
 
 			request.ContentLength = contentLength;
-			// The form URL is recorded before sending, so it is already the Location when a
-			// redirect answer is resolved.
+			// The form URL is recorded before sending, so it is already the Referer when a
+			// redirect answer is followed.
 			AddToHistory(location.AbsoluteUri);
 
 			// Unlike the other fetchers this method has no try block, so errors opening or writing
@@ -888,7 +887,7 @@ namespace MineRia.SEO.BrowserEmulators {
 				// ContentLength is the byte count of the encoded body, not the character count of
 				// queryString.
 				request.ContentLength = data.Length;
-				// Recorded before sending, so the form URL is the base for a relative redirect.
+				// Recorded before sending, so the form URL is the Referer of a followed redirect.
 				AddToHistory(location.AbsoluteUri);
 
 				stream = request.GetRequestStream();
@@ -936,8 +935,8 @@ namespace MineRia.SEO.BrowserEmulators {
 
 		/// <summary>
 		/// Follows a 3xx answer only when AllowAutoRedirect is set. The Location header is resolved
-		/// against the current Location and fetched with JumpToUrl, which calls back here, so whole
-		/// chains are followed up to 50 redirects, the default of
+		/// against the URI that gave the answer and fetched with JumpToUrl, which calls back here,
+		/// so whole chains are followed up to 50 redirects, the default of
 		/// HttpWebRequest.MaximumAutomaticRedirections. webPage is replaced by the final page, or
 		/// by null if that fetch fails or the chain is longer.
 		/// </summary>
@@ -953,7 +952,7 @@ namespace MineRia.SEO.BrowserEmulators {
 				}
 				vRedirectDepth++;
 				try {
-					webPage = JumpToUrl(ResolveUri(response.Headers["Location"]));
+					webPage = JumpToUrl(ResolveUri(response.ResponseUri, response.Headers["Location"]));
 				} finally {
 					vRedirectDepth--;
 				}
