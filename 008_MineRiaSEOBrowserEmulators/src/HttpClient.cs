@@ -501,7 +501,7 @@ namespace MineRia.SEO.BrowserEmulators {
 		/// </summary>
 		/// <param name="location">Form's URL.</param>
 		/// <param name="data">List of form's sections.</param>
-		/// <returns>Response as a string.</returns>
+		/// <returns>Response as a string, or null when no response could be read.</returns>
 		public string PostMultipartForm(Uri location, List<MultipartFormSection> data) {
 			HttpWebRequest request;
 			WebResponse response;
@@ -576,6 +576,9 @@ namespace MineRia.SEO.BrowserEmulators {
 			requestStream.Close();
 
 			byte[] responseBuffer = SendRequest(request, out response);
+			// SendRequest gives null for an HTTP error status or a failed read, as PostData does.
+			if (responseBuffer == null)
+				return null;
 			encoding = GetEncodingFromResponse((HttpWebResponse)response);
 			// The reply is decoded using the charset rules of GetEncodingFromResponse, then
 			// cookies and redirects are handled as in PostData.
