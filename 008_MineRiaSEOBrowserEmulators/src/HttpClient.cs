@@ -546,31 +546,38 @@ namespace MineRia.SEO.BrowserEmulators {
 			// redirect answer is followed.
 			AddToHistory(location.AbsoluteUri);
 
-			// Unlike the other fetchers this method has no try block, so errors opening or writing
-			// the stream reach the caller.
+			// Unlike the other fetchers this method swallows no exception, so errors opening or
+			// writing the stream reach the caller.
 			requestStream = request.GetRequestStream();
 
 			byte[] boundryBuffer = Encoding.ASCII.GetBytes(boundry);
 			byte[] CRLFBuffer = Encoding.ASCII.GetBytes("\r\n");
 			byte[] doubleMinusBuffer = Encoding.ASCII.GetBytes("--");
 
-			foreach (MultipartFormSection section in data) {
+			// A failed write aborts the request, which releases its stream and connection, and the
+			// failure goes on to the caller.
+			try {
+				foreach (MultipartFormSection section in data) {
+					requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
+					requestStream.Write(boundryBuffer, 0, boundryBuffer.Length);
+					requestStream.Write(CRLFBuffer, 0, CRLFBuffer.Length);
+
+					section.SendAll(requestStream);
+
+					requestStream.Write(CRLFBuffer, 0, CRLFBuffer.Length);
+				}
+
+				// The boundary with "--" on both sides, followed by CRLF, ends the multipart body.
 				requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
 				requestStream.Write(boundryBuffer, 0, boundryBuffer.Length);
+				requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
 				requestStream.Write(CRLFBuffer, 0, CRLFBuffer.Length);
 
-				section.SendAll(requestStream);
-
-				requestStream.Write(CRLFBuffer, 0, CRLFBuffer.Length);
+				requestStream.Flush();
+			} catch {
+				request.Abort();
+				throw;
 			}
-
-			// The boundary with "--" on both sides, followed by CRLF, ends the multipart body.
-			requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
-			requestStream.Write(boundryBuffer, 0, boundryBuffer.Length);
-			requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
-			requestStream.Write(CRLFBuffer, 0, CRLFBuffer.Length);
-
-			requestStream.Flush();
 			// Closing the request stream completes the upload. The reply is read only afterwards,
 			// by SendRequest.
 			requestStream.Close();
