@@ -406,11 +406,14 @@ namespace MineRia.SEO.BrowserEmulators {
 				int read;
 				// Read returns 0 only at end of stream, and the final zero-length Write adds
 				// nothing.
-				do {
-					read = stream.Read(sendBuffer, 0, saveBufferSize);
-					memoryStream.Write(sendBuffer, 0, read);
-				} while (read > 0);
-				stream.Close();
+				try {
+					do {
+						read = stream.Read(sendBuffer, 0, saveBufferSize);
+						memoryStream.Write(sendBuffer, 0, read);
+					} while (read > 0);
+				} finally {
+					stream.Close();
+				}
 
 				// Recording the page before redirect handling makes it the Referer of the
 				// follow-up request.
@@ -455,11 +458,14 @@ namespace MineRia.SEO.BrowserEmulators {
 				Stream stream = response.GetResponseStream();
 
 				int read;
-				do {
-					read = stream.Read(sendBuffer, 0, saveBufferSize);
-					memoryStream.Write(sendBuffer, 0, read);
-				} while (read > 0);
-				stream.Close();
+				try {
+					do {
+						read = stream.Read(sendBuffer, 0, saveBufferSize);
+						memoryStream.Write(sendBuffer, 0, read);
+					} while (read > 0);
+				} finally {
+					stream.Close();
+				}
 
 				string webPage;
 				Encoding encoding = GetEncodingFromResponse(response);
@@ -614,13 +620,15 @@ namespace MineRia.SEO.BrowserEmulators {
 				streamResponse = response.GetResponseStream();
 
 				int read;
-				do {
-					// Collects the body in BufferSize chunks until Read returns 0.
-					read = streamResponse.Read(sendBuffer, 0, saveBufferSize);
-					memoryStream.Write(sendBuffer, 0, read);
-				} while (read > 0);
-
-				streamResponse.Close();
+				try {
+					do {
+						// Collects the body in BufferSize chunks until Read returns 0.
+						read = streamResponse.Read(sendBuffer, 0, saveBufferSize);
+						memoryStream.Write(sendBuffer, 0, read);
+					} while (read > 0);
+				} finally {
+					streamResponse.Close();
+				}
 
 				// ToArray copies exactly the bytes written, so the result length equals the body
 				// length.
@@ -912,11 +920,14 @@ namespace MineRia.SEO.BrowserEmulators {
 				stream = response.GetResponseStream();
 
 				int read;
-				do {
-					read = stream.Read(buffer, 0, saveBufferSize);
-					memoryStream.Write(buffer, 0, read);
-				} while (read > 0);
-				stream.Close();
+				try {
+					do {
+						read = stream.Read(buffer, 0, saveBufferSize);
+						memoryStream.Write(buffer, 0, read);
+					} while (read > 0);
+				} finally {
+					stream.Close();
+				}
 
 				string webPage;
 				Encoding encoding = GetEncodingFromResponse(response);
