@@ -142,9 +142,9 @@ namespace MineRia.Php
             CryptoStream csr = new CryptoStream(ms, new ToBase64Transform(), CryptoStreamMode.Read);
             byte[] outdata = new byte[4096];
             int numBytes;
-            while ((numBytes = csr.Read(outdata, 0, 4096)) == 4096)
+            while ((numBytes = csr.Read(outdata, 0, 4096)) > 0)
             {
-                outStream.Write(outdata, 0, 4096);
+                outStream.Write(outdata, 0, numBytes);
             }
             outStream.Write(outdata, 0, numBytes);
             byte[] lastData = outStream.ToArray();
@@ -159,9 +159,9 @@ namespace MineRia.Php
             CryptoStream csr = new CryptoStream(ms, new FromBase64Transform(), CryptoStreamMode.Read);
             byte[] outdata = new byte[4096];
             int numBytes;
-            while ((numBytes = csr.Read(outdata, 0, 4096)) == 4096)
+            while ((numBytes = csr.Read(outdata, 0, 4096)) > 0)
             {
-                outStream.Write(outdata, 0, 4096);
+                outStream.Write(outdata, 0, numBytes);
             }
             outStream.Write(outdata, 0, numBytes);
             byte[] lastData = outStream.ToArray();
