@@ -267,9 +267,9 @@ namespace MineRia.WebPromotion.Captcha
                     rGen.GetBytes(bytes);
                 }
 
-                // The length comes from four random bytes, reduced modulo the difference and added
-                // to minLength.
-                resultLength = (int)(BitConverter.ToUInt32(bytes, 0) % difference)
+                // The length comes from four random bytes, reduced modulo the difference plus one
+                // and added to minLength, so both bounds can be drawn.
+                resultLength = (int)(BitConverter.ToUInt32(bytes, 0) % (difference + 1))
                     + minLength;
             }
 
