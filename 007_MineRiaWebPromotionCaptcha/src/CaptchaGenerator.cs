@@ -286,11 +286,11 @@ namespace MineRia.WebPromotion.Captcha
 
             for (int i = 0; i < resultLength; i++)
             {
-                // Character i reads the 4-byte slice at offset i*4, makes it non-negative and
+                // Character i reads the 4-byte slice at offset i*4 as an unsigned number and
                 // reduces it modulo the charset length. With the 62-character default set this
                 // gives an index from 0 to 61.
-                int characterIndex = (int)(Math.Abs(BitConverter.ToInt32(
-                    randomData, i << 2)) % charactersCount);
+                int characterIndex = (int)(BitConverter.ToUInt32(
+                    randomData, i << 2) % charactersCount);
                 resultBuilder.Append(charset[characterIndex]);
             }
 
