@@ -123,15 +123,23 @@ namespace MineRia.WebPromotion.Captcha
             // x = 40.
             int x = captchaSize.Width - (int)Math.Round(measurement.Width);
             if (x < 0)
+            {
+                g.Dispose();
+                resultImage.Dispose();
                 throw new ArgumentException(
                     Resources.CaptchaTooLarge);
+            }
 
             x >>= 1;
 
             int y = captchaSize.Height - (int)Math.Round(measurement.Height);
             if (y < 0)
+            {
+                g.Dispose();
+                resultImage.Dispose();
                 throw new ArgumentException(
                     Resources.CaptchaTooLarge);
+            }
 
             y >>= 1;
 
