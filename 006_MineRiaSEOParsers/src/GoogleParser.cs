@@ -198,21 +198,30 @@ namespace MineRia.SEO.Parsers
 					
 					if (captcha == null) return false;
 
+					// The image's stream and bitmap, and a dialog shown here, are released once the
+					// dialog has been answered.
+					System.IO.Stream captchaStream = client.ConnectToResource(client.ResolveUri(captcha["src"]));
+					Bitmap captchaImage = new Bitmap(captchaStream, true);
+
 					if ((_DialogCallback != null) && (_CreateCaptchaCallback != null))
 					{
 						// If the dialog callback is there (cross-threading mode), the creation of the captcha bitmap also has to be cross-threaded.
 
-						dlg = _CreateCaptchaCallback(new Bitmap(client.ConnectToResource(client.ResolveUri(captcha["src"])), true)); 
+						dlg = _CreateCaptchaCallback(captchaImage); 
 
 						dr = _DialogCallback(dlg);
 					}
 					else
 					{
 
-						dlg = new MineRia.Dialogs.Captcha(new Bitmap(client.ConnectToResource(client.ResolveUri(captcha["src"])), true));
+						dlg = new MineRia.Dialogs.Captcha(captchaImage);
 
 						dr = dlg.ShowDialog();
+						dlg.Dispose();
 					}
+
+					captchaImage.Dispose();
+					captchaStream.Close();
 
 					if (dr == DialogResult.OK)
 					{
