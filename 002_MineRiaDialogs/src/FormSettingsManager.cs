@@ -38,7 +38,7 @@ namespace MineRia.Dialogs
                 // skipped, and unlisted types such as labels write nothing.
                 if ( control.GetType ( ) == typeof ( TextBox ) )
                 {
-                    TextBox txtControl = (TextBox) ( (object) control );
+                    TextBox txtControl = (TextBox) control;
 
                     // A text box named txtUser holding abc becomes <control name="txtUser"
                     // type="TextBox" value="abc" />, and the writer escapes quotes and angle
@@ -51,7 +51,7 @@ namespace MineRia.Dialogs
                 }
                 else if ( control.GetType ( ) == typeof ( CheckBox ) )
                 {
-                    CheckBox chkControl = (CheckBox) ( (object) control );
+                    CheckBox chkControl = (CheckBox) control;
 
                     xtw.WriteStartElement ( "control" );
                     xtw.WriteAttributeString ( "name", chkControl.Name );
@@ -62,7 +62,7 @@ namespace MineRia.Dialogs
                 }
                 else if ( control.GetType ( ) == typeof ( RadioButton ) )
                 {
-                    RadioButton rbControl = (RadioButton) ( (object) control );
+                    RadioButton rbControl = (RadioButton) control;
 
                     xtw.WriteStartElement ( "control" );
                     xtw.WriteAttributeString ( "name", rbControl.Name );
@@ -72,7 +72,7 @@ namespace MineRia.Dialogs
                 }
                 else if ( control.GetType ( ) == typeof ( NumericUpDown ) )
                 {
-                    NumericUpDown nudControl = (NumericUpDown) ( (object) control );
+                    NumericUpDown nudControl = (NumericUpDown) control;
 
                     xtw.WriteStartElement ( "control" );
                     xtw.WriteAttributeString ( "name", nudControl.Name );
@@ -84,7 +84,7 @@ namespace MineRia.Dialogs
                 }
                 else if ( control.GetType ( ) == typeof ( DomainUpDown ) )
                 {
-                    DomainUpDown dudControl = (DomainUpDown) ( (object) control );
+                    DomainUpDown dudControl = (DomainUpDown) control;
 
                     xtw.WriteStartElement ( "control" );
                     xtw.WriteAttributeString ( "name", dudControl.Name );
@@ -96,7 +96,7 @@ namespace MineRia.Dialogs
                 }
                 else if ( control.GetType ( ) == typeof ( ComboBox ) )
                 {
-                    ComboBox cbControl = (ComboBox) ( (object) control );
+                    ComboBox cbControl = (ComboBox) control;
 
                     xtw.WriteStartElement ( "control" );
                     xtw.WriteAttributeString ( "name", cbControl.Name );
@@ -106,7 +106,7 @@ namespace MineRia.Dialogs
                 }
                 else if ( control.GetType ( ) == typeof ( ListBox ) )
                 {
-                    ListBox lbControl = (ListBox) ( (object) control );
+                    ListBox lbControl = (ListBox) control;
 
                     xtw.WriteStartElement ( "control" );
                     xtw.WriteAttributeString ( "name", lbControl.Name );
@@ -186,7 +186,7 @@ namespace MineRia.Dialogs
                 {
                     if ( control.GetType ( ) == typeof ( TextBox ) )
                     {
-                        TextBox tbControl = (TextBox) ( (object) control );
+                        TextBox tbControl = (TextBox) control;
 
                         // The type check leaves a control alone when the saved element of that
                         // name came from a different kind of control.
@@ -197,7 +197,7 @@ namespace MineRia.Dialogs
                     }
                     else if ( control.GetType ( ) == typeof ( CheckBox ) )
                     {
-                        CheckBox chkControl = (CheckBox) ( (object) control );
+                        CheckBox chkControl = (CheckBox) control;
 
                         if ( controlsNodes.ContainsKey ( chkControl.Name ) && controlsNodes [ chkControl.Name ].Attributes [ "type" ].Value == "CheckBox" )
                         {
@@ -206,7 +206,7 @@ namespace MineRia.Dialogs
                     }
                     else if ( control.GetType ( ) == typeof ( RadioButton ) )
                     {
-                        RadioButton rbControl = (RadioButton) ( (object) control );
+                        RadioButton rbControl = (RadioButton) control;
 
                         if ( controlsNodes.ContainsKey ( rbControl.Name ) && controlsNodes [ rbControl.Name ].Attributes [ "type" ].Value == "RadioButton" )
                         {
@@ -217,7 +217,7 @@ namespace MineRia.Dialogs
                     }
                     else if ( control.GetType ( ) == typeof ( NumericUpDown ) )
                     {
-                        NumericUpDown nudControl = (NumericUpDown) ( (object) control );
+                        NumericUpDown nudControl = (NumericUpDown) control;
 
                         if ( controlsNodes.ContainsKey ( nudControl.Name ) && controlsNodes [ nudControl.Name ].Attributes [ "type" ].Value == "NumericUpDown" )
                         {
@@ -228,7 +228,7 @@ namespace MineRia.Dialogs
                     }
                     else if ( control.GetType ( ) == typeof ( DomainUpDown ) )
                     {
-                        DomainUpDown dudControl = (DomainUpDown) ( (object) control );
+                        DomainUpDown dudControl = (DomainUpDown) control;
 
                         if ( controlsNodes.ContainsKey ( dudControl.Name ) && controlsNodes [ dudControl.Name ].Attributes [ "type" ].Value == "DomainUpDown" )
                         {
@@ -237,7 +237,7 @@ namespace MineRia.Dialogs
                     }
                     else if ( control.GetType ( ) == typeof ( ComboBox ) )
                     {
-                        ComboBox cbControl = (ComboBox) ( (object) control );
+                        ComboBox cbControl = (ComboBox) control;
 
                         if ( controlsNodes.ContainsKey ( cbControl.Name ) && controlsNodes [ cbControl.Name ].Attributes [ "type" ].Value == "ComboBox" )
                         {
@@ -246,7 +246,7 @@ namespace MineRia.Dialogs
                     }
                     else if ( control.GetType ( ) == typeof ( ListBox ) )
                     {
-                        ListBox lbControl = (ListBox) ( (object) control );
+                        ListBox lbControl = (ListBox) control;
 
                         if ( controlsNodes.ContainsKey ( lbControl.Name ) && controlsNodes [ control.Name ].Attributes [ "type" ].Value == "ListBox" )
                         {
