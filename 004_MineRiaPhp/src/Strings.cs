@@ -142,14 +142,13 @@ namespace MineRia.Php
             CryptoStream csr = new CryptoStream(ms, new ToBase64Transform(), CryptoStreamMode.Read);
             byte[] outdata = new byte[4096];
             int numBytes;
-            while ((numBytes = csr.Read(outdata, 0, 4096)) > 0)
+            while ((numBytes = csr.Read(outdata, 0, outdata.Length)) > 0)
             {
                 outStream.Write(outdata, 0, numBytes);
             }
             outStream.Write(outdata, 0, numBytes);
             byte[] lastData = outStream.ToArray();
-            string OLRAZOR_ENABLE_INLINE_TAGSStr = Encoding.GetEncoding(PhpIni.default_charset).GetString(lastData);
-            return OLRAZOR_ENABLE_INLINE_TAGSStr;
+            return Encoding.GetEncoding(PhpIni.default_charset).GetString(lastData);
         }
 
         public static string base64_decode(string data)
@@ -159,14 +158,13 @@ namespace MineRia.Php
             CryptoStream csr = new CryptoStream(ms, new FromBase64Transform(), CryptoStreamMode.Read);
             byte[] outdata = new byte[4096];
             int numBytes;
-            while ((numBytes = csr.Read(outdata, 0, 4096)) > 0)
+            while ((numBytes = csr.Read(outdata, 0, outdata.Length)) > 0)
             {
                 outStream.Write(outdata, 0, numBytes);
             }
             outStream.Write(outdata, 0, numBytes);
             byte[] lastData = outStream.ToArray();
-            string OLRAZOR_ENABLE_INLINE_TAGSStr = Encoding.GetEncoding(PhpIni.default_charset).GetString(lastData); ;
-            return OLRAZOR_ENABLE_INLINE_TAGSStr;
+            return Encoding.GetEncoding(PhpIni.default_charset).GetString(lastData);
         }
     }
 }   
