@@ -28,17 +28,16 @@ namespace MineRia.FileHandlers
                 if (value == null)
                     throw new ArgumentNullException("value");
                 whiteSpaces = value;
-                var escaped = new string(whiteSpaces);
                 // The pattern is rebuilt on every assignment of a set that is not empty (PrepareField
                 // leaves fields as they are with an empty one), so it always matches runs of one or
                 // more characters from the current set, with regex metacharacters escaped, and with
                 // them ']' and '-', which Regex.Escape leaves as they are but a character class does not.
                 if (whiteSpaces.Length != 0)
-                    whiteSpaceMather = new Regex(string.Format("[{0}]+", Regex.Escape(escaped).Replace("]", @"\]").Replace("-", @"\-")));
+                    whiteSpaceMatcher = new Regex(string.Format("[{0}]+", Regex.Escape(new string(whiteSpaces)).Replace("]", @"\]").Replace("-", @"\-")));
             }
         }
 
-        private Regex whiteSpaceMather;
+        private Regex whiteSpaceMatcher;
 
         string PrepareField(string field)
         {
@@ -46,7 +45,7 @@ namespace MineRia.FileHandlers
             // " is trimmed and then collapsed to "New York".
             if (IgnoreWhiteSpaceDifferences && whiteSpaces.Length != 0)
             {
-                field = whiteSpaceMather.Replace(field.Trim(whiteSpaces), " "); ;                
+                field = whiteSpaceMatcher.Replace(field.Trim(whiteSpaces), " ");                
             }
             return field;
         }
@@ -87,9 +86,7 @@ namespace MineRia.FileHandlers
                 
             }
 
-            var count = x.Count;
-
-            for (int i = 0, n = count; i < n; i++)
+            for (int i = 0; i < x.Count; i++)
             {                
                 string f1 = PrepareField(x[i]) , f2 = PrepareField(y[i]);
 
@@ -110,19 +107,19 @@ namespace MineRia.FileHandlers
             int hashCode = 0;
             foreach (var item in obj)
             {
-                string prepredItem = PrepareField(item);
+                string preparedItem = PrepareField(item);
                 // Upper-casing matches the case-insensitive comparison in Equals, so rows that
                 // Equals treats as equal also hash alike.
                 if ( !CaseSensitive)
-                    prepredItem = prepredItem.ToUpper();
+                    preparedItem = preparedItem.ToUpper();
 
                 // Each character is shifted left by its position within the field modulo 16, and
                 // the shift restarts for every field. For example, "AB" adds 65 + (66 << 1) = 197.
                 // Empty fields add 0, which keeps the hash consistent with padding in Equals.
                 int shift = 0;
-                foreach (var c in prepredItem)
+                foreach (var c in preparedItem)
                 {
-                    hashCode += (int)c << shift;
+                    hashCode += c << shift;
                     shift = (shift + 1) % 16;
                 }
             }
