@@ -394,7 +394,7 @@ namespace MineRia.SEO.BrowserEmulators {
 			try {
 				// Scratch buffer of BufferSize bytes, reused for every read while the whole body
 				// collects in the memory stream.
-				byte[] sendBuffer = new byte[saveBufferSize];
+				byte[] readBuffer = new byte[saveBufferSize];
 
 				// Requests never follow redirects on their own. CreateRequest turns that off, so
 				// ProcessAutoRedirect handles them with this client's history and cookie copies.
@@ -408,8 +408,8 @@ namespace MineRia.SEO.BrowserEmulators {
 				// nothing.
 				try {
 					do {
-						read = stream.Read(sendBuffer, 0, saveBufferSize);
-						memoryStream.Write(sendBuffer, 0, read);
+						read = stream.Read(readBuffer, 0, saveBufferSize);
+						memoryStream.Write(readBuffer, 0, read);
 					} while (read > 0);
 				} finally {
 					stream.Close();
@@ -447,7 +447,7 @@ namespace MineRia.SEO.BrowserEmulators {
 		/// <seealso cref="JumpToUrl(Uri)"/>
 		public string GetUrl(Uri location) {
 			try {
-				byte[] sendBuffer = new byte[saveBufferSize];
+				byte[] readBuffer = new byte[saveBufferSize];
 
 				// Unlike JumpToUrl, this path never calls AddToHistory. Location and the Referer
 				// of later requests stay unchanged, while a redirect target is resolved against
@@ -460,8 +460,8 @@ namespace MineRia.SEO.BrowserEmulators {
 				int read;
 				try {
 					do {
-						read = stream.Read(sendBuffer, 0, saveBufferSize);
-						memoryStream.Write(sendBuffer, 0, read);
+						read = stream.Read(readBuffer, 0, saveBufferSize);
+						memoryStream.Write(readBuffer, 0, read);
 					} while (read > 0);
 				} finally {
 					stream.Close();
@@ -521,7 +521,7 @@ namespace MineRia.SEO.BrowserEmulators {
 			// Sixteen random bytes become a 32-character hex boundary once BitConverter's hyphens
 			// are removed; "0A-1B-..." becomes "0A1B...".
 			rndGen.NextBytes(randomBuffer);
-			string boundry = System.BitConverter.ToString(randomBuffer).Replace("-", "");
+			string boundary = System.BitConverter.ToString(randomBuffer).Replace("-", "");
 
 			request = (HttpWebRequest)CreateRequest(location);
 
@@ -530,9 +530,9 @@ namespace MineRia.SEO.BrowserEmulators {
 			// QuotedBoundary changes only the Content-Type header. The body always writes the bare
 			// boundary.
 			if (QuotedBoundary)
-				request.ContentType = string.Format("multipart/form-data; boundary=\"{0}\"", boundry);
+				request.ContentType = string.Format("multipart/form-data; boundary=\"{0}\"", boundary);
 			else
-				request.ContentType = string.Format("multipart/form-data; boundary={0}", boundry);
+				request.ContentType = string.Format("multipart/form-data; boundary={0}", boundary);
 
 			// ContentLength is fixed before the request stream opens, so each section's Length has
 			// to equal the bytes its SendAll writes.
@@ -543,9 +543,9 @@ namespace MineRia.SEO.BrowserEmulators {
 			// the boundary length. The closing "--", boundary, "--" and CRLF is the same size.
 			// With a 32-character boundary and sections of 100 and 50 bytes the total is 150 + 38
 			// × 2 + 38 = 264.
-			int savedBufferSize = 6 + boundry.Length;
-			contentLength += savedBufferSize * data.Count;
-			contentLength += savedBufferSize;
+			int framingSize = 6 + boundary.Length;
+			contentLength += framingSize * data.Count;
+			contentLength += framingSize;
 
 			request.ContentLength = contentLength;
 			// The form URL is recorded before sending, so it is already the Referer when a
@@ -556,7 +556,7 @@ namespace MineRia.SEO.BrowserEmulators {
 			// writing the stream reach the caller.
 			requestStream = request.GetRequestStream();
 
-			byte[] boundryBuffer = Encoding.ASCII.GetBytes(boundry);
+			byte[] boundaryBuffer = Encoding.ASCII.GetBytes(boundary);
 			byte[] CRLFBuffer = Encoding.ASCII.GetBytes("\r\n");
 			byte[] doubleMinusBuffer = Encoding.ASCII.GetBytes("--");
 
@@ -565,7 +565,7 @@ namespace MineRia.SEO.BrowserEmulators {
 			try {
 				foreach (MultipartFormSection section in data) {
 					requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
-					requestStream.Write(boundryBuffer, 0, boundryBuffer.Length);
+					requestStream.Write(boundaryBuffer, 0, boundaryBuffer.Length);
 					requestStream.Write(CRLFBuffer, 0, CRLFBuffer.Length);
 
 					section.SendAll(requestStream);
@@ -575,7 +575,7 @@ namespace MineRia.SEO.BrowserEmulators {
 
 				// The boundary with "--" on both sides, followed by CRLF, ends the multipart body.
 				requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
-				requestStream.Write(boundryBuffer, 0, boundryBuffer.Length);
+				requestStream.Write(boundaryBuffer, 0, boundaryBuffer.Length);
 				requestStream.Write(doubleMinusBuffer, 0, doubleMinusBuffer.Length);
 				requestStream.Write(CRLFBuffer, 0, CRLFBuffer.Length);
 
@@ -610,7 +610,7 @@ namespace MineRia.SEO.BrowserEmulators {
 		/// <returns>Body of the response.</returns>
 		public byte[] SendRequest(WebRequest request, out WebResponse response) {
 			try {
-				byte[] sendBuffer = new byte[saveBufferSize];
+				byte[] readBuffer = new byte[saveBufferSize];
 				// Any failure, including an HTTP error status thrown by GetResponse, lands in the
 				// catch, which sets response to null and returns null.
 				response = request.GetResponse();
@@ -623,8 +623,8 @@ namespace MineRia.SEO.BrowserEmulators {
 				try {
 					do {
 						// Collects the body in BufferSize chunks until Read returns 0.
-						read = streamResponse.Read(sendBuffer, 0, saveBufferSize);
-						memoryStream.Write(sendBuffer, 0, read);
+						read = streamResponse.Read(readBuffer, 0, saveBufferSize);
+						memoryStream.Write(readBuffer, 0, read);
 					} while (read > 0);
 				} finally {
 					streamResponse.Close();
@@ -795,8 +795,7 @@ namespace MineRia.SEO.BrowserEmulators {
 				HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 				// The response is not kept, so the caller owns the returned stream and must close
 				// it to release the connection.
-				Stream stream = response.GetResponseStream();
-				return stream;
+				return response.GetResponseStream();
 			} catch {
 				return null;
 			}
@@ -1427,11 +1426,11 @@ namespace MineRia.SEO.BrowserEmulators {
 					throw new Exception(Properties.Resources.InvalidMaxHistorySize);
 
 				vMaxHistorySize = value;
-				string[] M = new string[vMaxHistorySize];
+				string[] newHistory = new string[vMaxHistorySize];
 				// Entries are copied from index 0, so shrinking keeps the oldest ones: ten filled
 				// slots cut to 4 leave the four earliest URLs.
-				Array.Copy(vHistory, M, Math.Min(vHistory.Length, M.Length));
-				vHistory = M;
+				Array.Copy(vHistory, newHistory, Math.Min(vHistory.Length, newHistory.Length));
+				vHistory = newHistory;
 			}
 		}
 
