@@ -218,13 +218,13 @@ namespace MineRia.SEO.Parsers
             string Code = "";
             byte[] Buffer = new byte[0x1000];
             System.Text.Decoder TextDecoder = TextEncoding.GetDecoder();
-            char[] Chars = new char[TextEncoding.GetMaxCharCount(0x1000)];
+            char[] Chars = new char[TextEncoding.GetMaxCharCount(Buffer.Length)];
             int Readed;
             do
             {
                 // Read may fill less than the buffer, so only the first Readed bytes are decoded;
                 // the final zero-length read flushes what the decoder still holds.
-                Readed = InputStream.Read(Buffer, 0, 0x1000);
+                Readed = InputStream.Read(Buffer, 0, Buffer.Length);
                 Code = Code + new string(Chars, 0, TextDecoder.GetChars(Buffer, 0, Readed, Chars, 0, Readed == 0));
             } while (Readed > 0);
 
