@@ -182,14 +182,14 @@ namespace MineRia.WebPromotion.Captcha
 
                 // The amplitude is scaled by the vertical margin y, so the wave shifts the text by
                 // at most about y pixels, with a phase between 0 and 2π.
-                float amplitute = y * (values[0] / 255.0f);
+                float amplitude = y * (values[0] / 255.0f);
                 var phaseShift = (float)(Math.PI * 2 * (values[1] / 255.0f));
 
                 for (int i = 0; i < captchaSize.Width; i++)
                 {
                     // The wave repeats every 200 columns, and s is the whole-pixel vertical shift
                     // of column i.
-                    var s = (int)Math.Round(amplitute * Math.Sin((Math.PI * 2 / 200) * i + phaseShift));
+                    var s = (int)Math.Round(amplitude * Math.Sin((Math.PI * 2 / 200) * i + phaseShift));
                     if (s >= 0)
                     {
                         // A positive s moves pixels down. Walking from bottom to top reads each
